@@ -50,14 +50,14 @@ public class CraftyCall : MonoBehaviour {
         pCrafty = null;
       }
     }//Windows platform
-    LetNow3D();
+    LetKnow3D();
   }//Start
 
   public void Update(){
     if (CraftyAccessible){
       if ((CraftyStatus > 0) && (Time.time - CraftyTimeout > 60)){
         CraftyAccessible = false;
-        LetNow3D();
+        LetKnow3D();
       }
       // process the chess position/moves to make a crafty compatible input string
       if ((CraftyStatus == 0) && (Request_FEN.Length > 0)){
@@ -74,7 +74,7 @@ public class CraftyCall : MonoBehaviour {
         StreamWriter writeStream = new StreamWriter(CraftyPath+"input.txt", true);
         if (writeStream == null){
           CraftyAccessible = false;
-          LetNow3D();
+          LetKnow3D();
         }
         else{
           writeStream.Write("st  "+CraftyStN.ToString()+"\n");
@@ -89,7 +89,7 @@ public class CraftyCall : MonoBehaviour {
           pCrafty.Start();
           if (pCrafty == null){
             CraftyAccessible = false;
-            LetNow3D();
+            LetKnow3D();
           }
           else{
             CraftyStatus = 15;
@@ -101,7 +101,7 @@ public class CraftyCall : MonoBehaviour {
       if (CraftyStatus == 15){
         if (File.Exists(CraftyPath+"return0.txt")){
           CraftyAccessible = false;
-          LetNow3D();
+          LetKnow3D();
         }
         else if (File.Exists(CraftyPath+"return1.txt")){
           CraftyStatus = 22;
@@ -114,7 +114,7 @@ public class CraftyCall : MonoBehaviour {
         StreamReader readStream = new StreamReader(CraftyPath+"game.001");
         if (readStream == null){
           CraftyAccessible = false;
-          LetNow3D();
+          LetKnow3D();
         }
         else{
           string strLine = String.Empty;
@@ -140,7 +140,7 @@ public class CraftyCall : MonoBehaviour {
       pCrafty = null;
   }//Update
 
-  public void LetNow3D(){
+  public void LetKnow3D(){
     GameObject.Find("Script2").SendMessage("CraftyAccess",(CraftyAccessible) ? "YES" : "NO");
   }
 
