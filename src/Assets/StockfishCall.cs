@@ -40,18 +40,18 @@ public class StockfishCall : MonoBehaviour
 
 		if (Application.platform.ToString().IndexOf("Win") >= 0)
 		{
-			var PTH = Application.dataPath;
+			var path = Application.dataPath;
 
-			if (Application.platform.ToString().IndexOf("WindowsEditor") >= 0) PTH = PTH.Substring(0, PTH.LastIndexOf("Assets")) + "standalone\\Windows\\";
-			else PTH = string.Empty;
+			if (Application.platform.ToString().IndexOf("WindowsEditor") >= 0) path = path.Substring(0, path.LastIndexOf("Assets")) + "standalone\\Windows\\";
+			else path = string.Empty;
 
-			ExeConn = PTH + "stockfish_engine\\ExeConnector.exe";
+			ExeConn = path + "stockfish_engine\\ExeConnector.exe";
 			Accessible = File.Exists(ExeConn);
 
 			if (Accessible) 
 			{
-				int IT = ExeConn.LastIndexOf("\\");
-				ExePath = IT >= 0 ? ExeConn.Substring(0, IT + 1) : string.Empty;
+				int slash = ExeConn.LastIndexOf("\\");
+				ExePath = slash >= 0 ? ExeConn.Substring(0, slash + 1) : string.Empty;
 				pEngine = null;
 			}
 		}
@@ -176,10 +176,10 @@ public class StockfishCall : MonoBehaviour
 
 			while (tLine.Length > 0)
 			{
-				int a = tLine.IndexOf("\n");
+				int newline = tLine.IndexOf("\n");
 
-				if (a < 0) { rLine = tLine; tLine = string.Empty; }
-				else {rLine = tLine.Substring(0, a); tLine = tLine.Substring(a+1); }
+				if (newline < 0) { rLine = tLine; tLine = string.Empty; }
+				else {rLine = tLine.Substring(0, newline); tLine = tLine.Substring(newline+1); }
 
 				if (rLine.Length > 0) if (rLine.IndexOf("[IN-BUFFER-OK]") < 0) ProcessLineIN(rLine);
 			}
@@ -194,12 +194,12 @@ public class StockfishCall : MonoBehaviour
 
 	public virtual void ProcessLineIN(string sLine)
 	{
-		int a = sLine.IndexOf("bestmove");
-		if (a >= 0) 
+		int index = sLine.IndexOf("bestmove");
+		if (index >= 0) 
 		{
-			Answer = sLine.Substring(a+9);
-			a = Answer.IndexOf(" ");
-			if (a > 0) Answer = Answer.Substring(0, a);
+			Answer = sLine.Substring(index+9);
+			index = Answer.IndexOf(" ");
+			if (index > 0) Answer = Answer.Substring(0, index);
 				       
 			                 EngineStatus = 20;
 		}

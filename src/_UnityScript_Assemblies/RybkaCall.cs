@@ -34,8 +34,8 @@ public class RybkaCall : MonoBehaviour
 			Accessible = System.IO.File.Exists(ExeConn);
 			if (Accessible)
 			{
-				var slhs = ExeConn.LastIndexOf("\\");
-				ExePath = slhs >= 0 ? ExeConn.Substring(0, slhs + 1) : string.Empty;
+				var slash = ExeConn.LastIndexOf("\\");
+				ExePath = slash >= 0 ? ExeConn.Substring(0, slash + 1) : string.Empty;
 				pEngine = null;
 			}
 		}
@@ -151,16 +151,16 @@ public class RybkaCall : MonoBehaviour
 			var bufLine = string.Empty;
 			while (rBuf.Length > 0)
 			{
-				var slhs = rBuf.IndexOf("\n");
-				if (slhs < 0)
+				var newline = rBuf.IndexOf("\n");
+				if (newline < 0)
 				{
 					bufLine = rBuf;
 					rBuf = string.Empty;
 				}
 				else
 				{
-					bufLine = rBuf.Substring(0, slhs);
-					rBuf = rBuf.Substring(slhs + 1);
+					bufLine = rBuf.Substring(0, newline);
+					rBuf = rBuf.Substring(newline + 1);
 				}
 				if (bufLine.Length > 0 && bufLine.IndexOf("[IN-BUFFER-OK]") < 0)
 				{
@@ -177,14 +177,14 @@ public class RybkaCall : MonoBehaviour
 	
 	public virtual void ProcessLineIN(string sLine)
 	{
-		var slhs = sLine.IndexOf("bestmove");
-		if (slhs >= 0)
+		var index = sLine.IndexOf("bestmove");
+		if (index >= 0)
 		{
-			Answer = sLine.Substring(slhs + 9);
-			slhs = Answer.IndexOf(" ");
-			if (slhs > 0)
+			Answer = sLine.Substring(index + 9);
+			index = Answer.IndexOf(" ");
+			if (index > 0)
 			{
-				Answer = Answer.Substring(0, slhs);
+				Answer = Answer.Substring(0, index);
 			}
 			EngineStatus = 20;
 		}
