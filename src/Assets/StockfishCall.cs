@@ -161,7 +161,7 @@ public class StockfishCall : MonoBehaviour
 
 		if (req != null)
 		{
-			HttpWebResponse response = (HttpWebResponse)req.GetResponse() as HttpWebResponse;
+			HttpWebResponse response = (HttpWebResponse)req.GetResponse();
 
 			if (response != null)
 			{
@@ -218,7 +218,7 @@ public class StockfishCall : MonoBehaviour
 
 		if (req != null)
 		{
-			HttpWebResponse response = (HttpWebResponse)req.GetResponse() as HttpWebResponse;
+			HttpWebResponse response = (HttpWebResponse)req.GetResponse();
 
 			if (response != null)
 			{
